@@ -311,7 +311,7 @@ namespace SqlServerStub
 		/// <summary>
 		/// A value converted to a declared type, as SQL Server converts nvarchar to it.
 		/// </summary>
-		public static object? ConvertValue(object? value, ColumnType type)
+		private static object? ConvertValue(object? value, ColumnType type)
 		{
 			if (value == null)
 			{

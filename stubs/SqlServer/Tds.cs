@@ -136,7 +136,7 @@ namespace SqlServerStub
 
 		public TdsWriter()
 		{
-			_writer = new(_buffer, Encoding.Unicode);
+			_writer = new(_buffer);
 		}
 
 		public byte[] ToArray() => _buffer.ToArray();
