@@ -68,7 +68,7 @@ namespace SqlServerStub
 					break;
 				case Tds.LOGIN7:
 					response.EnvChange(Tds.ENVCHANGE_COLLATION, values => values.BVarByte(Tds.COLLATION).Byte(0))
-						.Token(Tds.LOGINACK, token => token.Byte(1).Bytes(BitConverter.GetBytes(Tds.TDS_VERSION).Reverse().ToArray()).BVarChar(Tds.SERVER_NAME).Bytes(new byte[] { 15, 0, 7, 208 }))
+						.Token(Tds.LOGINACK, token => token.Byte(1).Bytes(BitConverter.GetBytes(Tds.TDS_VERSION).Reverse().ToArray()).BVarChar(Tds.SERVER_NAME).Bytes(Tds.SERVER_VERSION))
 						.Done(Tds.DONE, 0, 0);
 					break;
 				case Tds.RPC:
@@ -87,7 +87,7 @@ namespace SqlServerStub
 		/// </summary>
 		private static byte[] PreLogin()
 		{
-			byte[][] options = { new byte[] { 15, 0, 7, 208, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0 } };
+			byte[][] options = { Tds.SERVER_VERSION.Concat(new byte[] { 0, 0 }).ToArray(), new byte[] { 2 }, new byte[] { 0 }, new byte[] { 0 } };
 			byte[] ids = { 0, 1, 2, 4 };
 			TdsWriter writer = new();
 			int offset = options.Length * 5 + 1;

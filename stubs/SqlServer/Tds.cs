@@ -326,6 +326,10 @@ namespace SqlServerStub
 		public const byte ERROR_CLASS = 16;
 		public const string SERVER_NAME = "SqlServerStub";
 		/// <summary>
+		/// The version the server reports in PRELOGIN and LOGINACK: major, minor and build (high byte first), 15.0.2000.
+		/// </summary>
+		public static readonly byte[] SERVER_VERSION = { 15, 0, 7, 208 };
+		/// <summary>
 		/// Latin1_General_CI_AS.
 		/// </summary>
 		public static readonly byte[] COLLATION = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
