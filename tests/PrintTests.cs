@@ -62,9 +62,12 @@ namespace FireForm.Tests
 			Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
 			PrintParameters parameters = new() { PrePrintedOffset = new PointF(36, 72) };
 			Print_5110_1099MISC_2025_CopyA_Output print = new();
+			string temp = Directory.CreateDirectory(spool + "-temp").FullName;
+			Environment.SetEnvironmentVariable("TMPDIR", temp);
 
 			print.Print(new() { Form("Alpha"), Form("Beta"), Form("Gamma") }, parameters);
 
+			Assert.Empty(Directory.GetFiles(temp));
 			string[] spooled = Directory.GetFiles(spool).OrderBy(file => file).ToArray();
 			Assert.Equal(2, spooled.Length);
 			Word placed = Find(PrintToPdf(print, new(), Form("Alpha"))[0], "Alpha");

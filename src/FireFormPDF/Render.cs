@@ -10,6 +10,7 @@ namespace FireFormPDF
 {
 	/// <summary>
 	/// Prints PDF files on the default printer, their content shifted and stretched to fit pre-printed paper.
+	/// Each file is deleted once it has been printed or has failed.
 	/// </summary>
 	public class Render
 	{
@@ -54,6 +55,7 @@ namespace FireFormPDF
 				finally
 				{
 					File.Delete(printable);
+					File.Delete(file);
 				}
 			}
 		}
