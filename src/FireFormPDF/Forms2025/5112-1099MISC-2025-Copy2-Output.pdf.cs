@@ -11,27 +11,27 @@ using FireFormInterfaces.Forms2025;
 
 namespace FireFormPDF.Forms2025 {
 	[FormType("1099-MISC")]
-	[FormYear((short)2025)]
+	[FormYear(2025)]
 	[Print("5112-1099MISC-2025-Copy2-Output.pdf")]
 	public class Print_5112_1099MISC_2025_Copy2_Output : IPrint, IPhysicalPrint {
 		public const string RESOURCE_NAME = "61cf6108-64ff-4ea7-995f-8fc0eeb38621";
 
 		public const int FORMS_PER_PAGE = 1;
 
-		public System.Collections.Generic.List<FireFormInterfaces.Forms2025.I_1099_MISC> ExtractOperableItems(System.Collections.Generic.List<object> objects) {
-			Type forms2025I1099MISCType = typeof (FireFormInterfaces.Forms2025.I_1099_MISC); // The type of I_1099_MISC
-			var operableItems = objects.Where(q => forms2025I1099MISCType.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2025.I_1099_MISC) q).ToList();
+		public List<I_1099_MISC> ExtractOperableItems(List<object> objects) {
+			Type itemType = typeof(I_1099_MISC); // The type of I_1099_MISC
+			var operableItems = objects.Where(q => itemType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_MISC)q).ToList();
 			return operableItems;
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters) {
-			List<FireFormInterfaces.Forms2025.I_1099_MISC> operableItems = ExtractOperableItems(forms);
+			List<I_1099_MISC> operableItems = ExtractOperableItems(forms);
 			if (operableItems.Count == 0) throw new Exception("No printable forms found");
 			
 			List<List<FieldData>> data = new();
 			foreach (var form in operableItems) {
-				var t = form as FireFormData.Forms2025._1099_MISC;
-				List<FieldData> line = t.ToFieldData();
+				var form1099 = form as FireFormData.Forms2025._1099_MISC;
+				List<FieldData> line = form1099.ToFieldData();
 				data.Add(line);
 			}
 			
@@ -57,13 +57,13 @@ namespace FireFormPDF.Forms2025 {
 		}
 
 		public void Print(List<object> forms, PrintParameters parameters) {
-			List<FireFormInterfaces.Forms2025.I_1099_MISC> operableItems = ExtractOperableItems(forms);
+			List<I_1099_MISC> operableItems = ExtractOperableItems(forms);
 			if (operableItems.Count == 0) throw new Exception("No printable forms found");
 			
 			List<List<FieldData>> data = new();
 			foreach (var form in operableItems) {
-				var t = form as FireFormData.Forms2025._1099_MISC;
-				List<FieldData> line = t.ToFieldData();
+				var form1099 = form as FireFormData.Forms2025._1099_MISC;
+				List<FieldData> line = form1099.ToFieldData();
 				data.Add(line);
 			}
 			
