@@ -14,8 +14,7 @@ namespace FireFormInterfaces
 		public enum FormKindEnum
 		{
 			Payer,
-			Recipient,
-			SAME_FORM_PER_PAGE = Recipient
+			Recipient
 		}
 
 		/// <summary>
@@ -24,8 +23,7 @@ namespace FireFormInterfaces
 		public enum PrintTypeEnum
 		{
 			Front,
-			FrontAndBack,
-			HORIZONTAL = Front
+			FrontAndBack
 		}
 
 		public FormKindEnum FormKind { get; set; }

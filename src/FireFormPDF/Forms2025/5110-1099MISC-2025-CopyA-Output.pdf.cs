@@ -36,13 +36,13 @@ namespace FireFormPDF.Forms2025 {
 			}
 			
 			// Fill repeated elements in one page
-			List<List<FieldData>> modifiedData = FillFormsData(data, Print_5110_1099MISC_2025_CopyA_Output.FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SAME_FORM_PER_PAGE, parameters.DefaultData);
+			List<List<FieldData>> modifiedData = FillFormsData(data, Print_5110_1099MISC_2025_CopyA_Output.FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			// Ref: Generate.cs
 			var assembly = Assembly.GetExecutingAssembly();
 			var fpdfStream = assembly.GetManifestResourceStream(Print_5110_1099MISC_2025_CopyA_Output.RESOURCE_NAME);
 			
-			Generate processor = new(fpdfStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.HORIZONTAL);
+			Generate processor = new(fpdfStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Front);
 			foreach (var formLine in modifiedData) {
 				processor.ApplyDataToPage(formLine);
 			}
@@ -68,13 +68,13 @@ namespace FireFormPDF.Forms2025 {
 			}
 			
 			// Fill repeated elements in one page
-			List<List<FieldData>> modifiedData = FillFormsData(data, Print_5110_1099MISC_2025_CopyA_Output.FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SAME_FORM_PER_PAGE, parameters.DefaultData);
+			List<List<FieldData>> modifiedData = FillFormsData(data, Print_5110_1099MISC_2025_CopyA_Output.FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient, parameters.DefaultData);
 			
 			// Ref: Generate.cs
 			var assembly = Assembly.GetExecutingAssembly();
 			var fpdfStream = assembly.GetManifestResourceStream(Print_5110_1099MISC_2025_CopyA_Output.RESOURCE_NAME);
 			
-			Generate processor = new(fpdfStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.HORIZONTAL);
+			Generate processor = new(fpdfStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Front);
 			foreach (var formLine in modifiedData) {
 				processor.ApplyDataToPage(formLine);
 			}
