@@ -11,7 +11,7 @@ using FireFormInterfaces.Forms2025;
 namespace FireFormData.Forms2025
 {
 	[FireFormInterfaces.FormType("1099-MISC")]
-	[FireFormInterfaces.FormYear((short)2025)]
+	[FireFormInterfaces.FormYear(2025)]
 	[FireFormInterfaces.DataOperations]
 	public class _1099_MISC_DatabaseOperations: IDatabaseOperations
 	{
@@ -181,12 +181,11 @@ namespace FireFormData.Forms2025
 				tableValueCommand.CommandType = CommandType.Text;
 				tableValueCommand.CommandText = sql;
 				DataTable dataTable = GetDataIntoTableValue(dataItems);
-                SqlParameter item = new SqlParameter("@rows", SqlDbType.Structured)
+                SqlParameter tableValueParameter = new SqlParameter("@rows", SqlDbType.Structured)
                 {
                     Value = dataTable,
                     TypeName = "Forms2025.1099-MISC_tbl"
                 };
-                SqlParameter tableValueParameter = item;
 				tableValueCommand.Parameters.Add(tableValueParameter);
 				try
 				{
@@ -547,12 +546,11 @@ namespace FireFormData.Forms2025
 				tableValueCommand.CommandType = CommandType.Text;
 				tableValueCommand.CommandText = sql;
 				DataTable dataTable = GetDataIntoTableValue(dataItems);
-                SqlParameter item = new SqlParameter("@rows", SqlDbType.Structured)
+                SqlParameter tableValueParameter = new SqlParameter("@rows", SqlDbType.Structured)
                 {
                     Value = dataTable,
                     TypeName = "Forms2025.1099-MISC_tbl"
                 };
-                SqlParameter tableValueParameter = item;
 				tableValueCommand.Parameters.Add(tableValueParameter);
 				try
 				{
